@@ -21,7 +21,7 @@ namespace IIS
     {
         public void GetWebSiteInfo(out string[] ids, out string[] names)
         {
-            ServerManager sm = new ServerManager();
+            using ServerManager sm = new ServerManager();
             List<string> oIDs = new List<string>();
             List<string> oNames = new List<string>();
 
@@ -46,7 +46,7 @@ namespace IIS
 
         public bool CreateVirtualDirectory(string site, string name, string path, string defaultDoc, bool allowExecute)
         {
-            ServerManager sm = new ServerManager();
+            using ServerManager sm = new ServerManager();
             string vdir = "/" + name;
 
             try
@@ -99,7 +99,7 @@ namespace IIS
 
         public bool DeleteVirtualDirectory(string site, string name)
         {
-            ServerManager sm = new ServerManager();
+            using ServerManager sm = new ServerManager();
             string vdir = "/" + name;
 
             try

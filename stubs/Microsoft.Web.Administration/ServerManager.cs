@@ -12,10 +12,10 @@ namespace Microsoft.Web.Administration
 {
     public enum ObjectState
     {
-        Starting, Started, Stopping, Stopped, Unknown
+        Started
     }
 
-    public class ServerManager
+    public class ServerManager : IDisposable
     {
         private readonly string file;
         private readonly XDocument config;
@@ -31,6 +31,8 @@ namespace Microsoft.Web.Administration
         public ConfigurationElementCollectionBase<Site> Sites { get; }
 
         public void CommitChanges() => config.Save(file);
+
+        public void Dispose() { }
     }
 
     public class ConfigurationElement
